@@ -14,7 +14,7 @@ db.Database.EnsureDeleted();
 db.Database.EnsureCreated();
 
 var root = Path.Combine(Path.GetTempPath(), "archive_example");
-ApplicationContext.AppConfiguration = new() { BranchFolder = root, TempArchiveFolder = "temp", ArchiveFolder = root };
+ApplicationContext.AppConfiguration = new() { BranchFolder = root, TempArchiveFolder = "temp" };
 
 const int userCode = 1, folderCode = 10;
 db.ArcUserMaxStorages.Add(new ArcUserMaxStorage { UserCode = userCode, MaxStorage = 100 });

@@ -71,7 +71,7 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
 
         if (result > 0)
         {
-            DeleteFileFromFolder(file.FolderCode, file.FileName);
+            DeleteFileFromFolder(file.UserCode, file.FolderCode, file.FileName);
         }
     }
     public void Save(List<ArcFileDto> lstFiles, List<ArcTageDto>? lstTages, int actionBy)
@@ -86,10 +86,16 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
 
         DateTime clientDateTime = HelperMethods.GetClientDateTime(DateTime.UtcNow);
         List<int> tagCodes = [];
+        List<Action> fileMoves = [];
 
 
         foreach (var item in lstFiles)
         {
+            if (item.FileName != Path.GetFileName(item.FileName))
+            {
+                throw new CustomException(ArchiveCommonRes.InvalidFileName);
+            }
+
             // If no fileSize sent from the front we need to get the size from files inside the temp folder
             if (item.FileSize <= 0)
             {
@@ -160,13 +166,14 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
 
             if (!allIsNew)
             {
-                var fileFrontModel = lstFiles.First(f => f.FileCode == entity.FileCode);
+                var fileFrontModel = lstFiles[lstEntity.IndexOf(entity)];
 
                 var oldModel = oldFiles.ContainsKey(entity.FileCode)? oldFiles[entity.FileCode]:null;
                 int sourceFolderCode = oldModel?.FolderCode ?? 0;
-                SaveFileToFolder(fileFrontModel, actionBy, sourceFolderCode, oldModel);
+                fileMoves.Add(() => SaveFileToFolder(fileFrontModel, actionBy, sourceFolderCode, oldModel));
             }
         }
+        fileMoves.ForEach(move => move());
 
 
         if (allIsNew)
@@ -271,11 +278,11 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
             model.FileSize = (int)info.Length;
         }
     }
-    private void DeleteFileFromFolder(int? folderCode, string fileName)
+    private void DeleteFileFromFolder(int userCode, int? folderCode, string fileName)
     {
         LocalStorageManagement localStorageManagement = new();
-        var archivePath = ApplicationContext.AppConfiguration.ArchiveFolder??"";
-        localStorageManagement.DeleteFile(archivePath,folderCode.GetValueOrDefault().ToString(employeeCodeFormat),
+        var archivePath = ApplicationContext.AppConfiguration.BranchFolder;
+        localStorageManagement.DeleteFile(archivePath, Path.Combine(userCode.ToString(employeeCodeFormat), folderCode.GetValueOrDefault().ToString()),
                                      fileName);
     }
 

@@ -26,7 +26,7 @@ public abstract class ArchiveTest : IDisposable
         var unitOfWork = new UnitOfWork(Db);
         Files = new(unitOfWork, mapper);
         Tages = new(unitOfWork, mapper);
-        ApplicationContext.AppConfiguration = new() { BranchFolder = Root, TempArchiveFolder = "temp", ArchiveFolder = Root };
+        ApplicationContext.AppConfiguration = new() { BranchFolder = Root, TempArchiveFolder = "temp" };
     }
 
     protected static ArchiveDbContext NewContext() => new(new DbContextOptionsBuilder<ArchiveDbContext>()

@@ -52,11 +52,18 @@ public class FileTests : ArchiveTest
         Assert.True(File.Exists(UserPath("10", "b.txt")));
         file = Files.GetById(1);
         file.FolderCode = 20;
-        Files.Save([file], null, 1);
+        Files.Save([file, Upload("c.txt", "1")], null, 1);
+        Assert.True(File.Exists(UserPath("20", "b.txt")));
+        Assert.True(File.Exists(UserPath("10", "c.txt")));
+        file = Files.GetById(1);
+        file.FileName = "c.txt";
+        var copy = NewFile("d");
+        copy.FileSerial = 1;
+        AssertRefused(ArchiveCommonRes.FileSerialAlreadyExist, () => Files.Save([file, copy], null, 1));
         Assert.True(File.Exists(UserPath("20", "b.txt")));
 
         using var db = NewContext();
-        var row = db.ArcFiles.Include(p => p.ArcFileTages).Single();
+        var row = db.ArcFiles.Include(p => p.ArcFileTages).First(p => p.FileCode == 1);
         Assert.Equal(("b.txt", 20, 5, 1, 1), (row.FileName, row.FolderCode, row.FileSize, row.FileSerial, row.UserCode));
         Assert.Equal(file.CreationDate!.Value, row.CreationDate!.Value, TimeSpan.FromMilliseconds(1));
         Assert.NotNull(row.ModificationDate ?? (object?)row.ModificationDateHijri);
@@ -78,12 +85,10 @@ public class FileTests : ArchiveTest
     public void Remove_deletes_the_row_its_tag_links_and_the_archived_file()
     {
         SetStorage(1, 1);
-        Files.Save([NewFile("a.txt")], [NewTag("Tag")], 1);
-        var archived = Path.Combine(Directory.CreateDirectory(Path.Combine(Root, "0000010")).FullName, "a.txt");
-        File.WriteAllText(archived, "x");
+        Files.Save([Upload("a.txt", "x")], [NewTag("Tag")], 1);
         Files.Remove(1);
 
-        Assert.False(File.Exists(archived));
+        Assert.False(File.Exists(UserPath("10", "a.txt")));
         using var db = NewContext();
         Assert.Empty(db.ArcFiles);
         Assert.Empty(db.Set<DAL.Archive.Entities.ArcFileTage>());
@@ -105,6 +110,7 @@ public class FileTests : ArchiveTest
         var copy = NewFile("b");
         copy.FileSerial = 1;
         AssertRefused(ArchiveCommonRes.FileSerialAlreadyExist, () => Files.Save([copy], [NewTag("T")], 1));
+        AssertRefused(ArchiveCommonRes.InvalidFileName, () => Files.Save([NewFile("../b")], null, 1));
         AssertRefused(ArchiveCommonRes.NotExistdata, () => Files.Remove(99));
         Files.Save([Files.GetById(1)], null, 1);
 

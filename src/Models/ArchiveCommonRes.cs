@@ -9,5 +9,6 @@ public static class ArchiveCommonRes
     public const string UserHaveNotAnyStorageSize = "The user has no storage size.";
     public const string UserReachedMaxStorageSize = "The user has reached the maximum storage size.";
     public const string FileSerialAlreadyExist = "A file with this serial already exists.";
+    public const string InvalidFileName = "The file name is not valid.";
     public const string SaveFailed = "Saving failed.";
 }

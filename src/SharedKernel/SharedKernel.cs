@@ -39,7 +39,6 @@ namespace SharedKernel.BLL
     {
         public string BranchFolder { get; set; } = "";
         public string TempArchiveFolder { get; set; } = "";
-        public string? ArchiveFolder { get; set; }
     }
 
     public static class ApplicationContext
