@@ -32,15 +32,15 @@ public class ArcTageAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcTag
     }
     public PagingResult<ArcTageGridDto> GetAllSearch(DAL.Archive.Models.ArchiveCommonSearchDto search)
     {
-        var qureyResult = _unitOfWork.ArcTageRepository.GetAllQueryable().AsQueryable();
+        var queryResult = _unitOfWork.ArcTageRepository.GetAllQueryable();
 
         if (search.IsQuickSearch && !string.IsNullOrEmpty(search.SrchQuickSearch))
         {
-            qureyResult = qureyResult.AsQueryable().WhereIf(search.IsQuickSearch && !string.IsNullOrEmpty(search.SrchQuickSearch),
+            queryResult = queryResult.WhereIf(search.IsQuickSearch && !string.IsNullOrEmpty(search.SrchQuickSearch),
                 p => p.Description.Contains(search.SrchQuickSearch) ||
                 p.Name.Contains(search.SrchQuickSearch));
         }
-        var result = qureyResult
+        var result = queryResult
         .Select(p => new ArcTageGridDto
         {
             TageCode = p.TageCode,
@@ -77,8 +77,7 @@ public class ArcTageAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcTag
 
         var model = _unitOfWork.ArcTageRepository.GetById(id) ?? throw new CustomException(ArchiveCommonRes.NotExistdata);
         _unitOfWork.ArcTageRepository.Remove(model);
-        var result = _unitOfWork.Commit();
-        return result;
+        return _unitOfWork.Commit();
     }
     public void Add(ArcTageAddEditDto model)
     {
