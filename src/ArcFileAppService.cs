@@ -250,8 +250,7 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
     public int AddWithIdentity(ArcFile entity)
     {
         _unitOfWork.FileRepo.Add(entity);
-        var result = _unitOfWork.Commit();
-        return result;
+        return _unitOfWork.Commit();
     }
     public List<int> AddRangeTages(List<ArcTageDto> entitiesList)
     {
@@ -310,15 +309,14 @@ public class ArcFileAppService(IUnitOfWork unitOfWork, IMapper mapper) : IArcFil
         }
 
 
-        int sourceFCode = sourceFolderCode;
         int destFCode = file.FolderCode!.Value;
         string oldName = oldFile.FileName;
         string newName = file.FileName;
 
-        bool moved = sourceFCode != destFCode;
+        bool moved = sourceFolderCode != destFCode;
         bool renamed = !string.Equals(oldName, newName, StringComparison.OrdinalIgnoreCase);
 
-        string oldPhysPath = Path.Combine(GetFolderPath(sourceFCode), oldName);
+        string oldPhysPath = Path.Combine(GetFolderPath(sourceFolderCode), oldName);
 
         // Move (and maybe rename)
         if (moved)
